@@ -113,13 +113,28 @@ namespace System.Data.OleDb
 
         internal OleDbCommand(SqliteCommand inner) { Inner = inner; }
 
-        public SqliteParameterCollection Parameters { get { return Inner.Parameters; } }
+        public OleDbParameterCollection Parameters { get { return new OleDbParameterCollection(Inner.Parameters); } }
 
         public int ExecuteNonQuery() { return Inner.ExecuteNonQuery(); }
 
         public object ExecuteScalar() { return Inner.ExecuteScalar(); }
 
         public void Dispose() { Inner.Dispose(); }
+    }
+
+    // OLE DB binds parameters to the ? marks by position, whatever their names.
+    public class OleDbParameterCollection
+    {
+        private readonly SqliteParameterCollection inner;
+
+        internal OleDbParameterCollection(SqliteParameterCollection inner) { this.inner = inner; }
+
+        public void AddWithValue(string parameterName, object value)
+        {
+            SqliteParameter p = new SqliteParameter();
+            p.Value = value;
+            inner.Add(p);
+        }
     }
 
     public class OleDbDataAdapter : IDisposable
