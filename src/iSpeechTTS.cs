@@ -1183,7 +1183,7 @@ namespace TORBEVIK
             byte[] bval = { val };
             for (int i = 0; i < cb; i++)
             {
-                IntPtr ptrBuf = (IntPtr)((int)ptrData + i);
+                IntPtr ptrBuf = (IntPtr)((long)ptrData + i);
                 Marshal.Copy(bval, 0, ptrBuf, 1);
             }
         }
