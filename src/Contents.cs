@@ -932,7 +932,7 @@ namespace TORBEVIK
                 string sql = "Select [Text] from PubText Where PubTextID = " + pubtextid.ToString(); string fulltext = getDBValue(sql); if (fulltext.Length <= 9) { return; }
                 int i = fulltext.IndexOf(tag); if (i > 0)
                 {
-                    string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); int j = s2.IndexOf(stag + "/n" + etag); s2 = s2.Substring(j + 3); fulltext = s1 + s2;
+                    string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); int j = s2.IndexOf(stag + "/n" + etag); s2 = s2.Substring(j + 4); fulltext = s1 + s2;
                     sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", HandleQuotes(fulltext));
                 }
             }

@@ -718,8 +718,7 @@ namespace TORBEVIK
                 // by its displayed text.
                 if (strFile == prevfile)
                 {
-                    strFile = strFile + ", " + dr["Description"].ToString();
-                    prevfile = strFile;
+                    prevfile = strFile + ", " + dr["Description"].ToString();
                 }
                 strFile = strFile + ", " + dr["Description"].ToString();
                 cboFiles.Items.Add(strFile);
