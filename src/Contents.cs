@@ -342,7 +342,7 @@ namespace TORBEVIK
 
                 if (GetIt == false)
                 {
-                    tn = afont.FontFamily.ToString();
+                    tn = afont.FontFamily.Name;
                     ts = Convert.ToInt32(afont.Size);
                     ty = "";
                     FontStyle fs = afont.Style; string fss = fs.ToString();
