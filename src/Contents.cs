@@ -413,7 +413,7 @@ namespace TORBEVIK
         {
             try
             {
-                if (appPath.Length <= 0) { appPath = AppDomain.CurrentDomain.BaseDirectory; int i = appPath.ToString().IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } i = appPath.ToString().IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } appPath = appPath.Replace("TORBEVIK.EXE", ""); appPath = appPath.ToString().Replace("\\VOICE OF THE BIBLE\\VOICE OF THE BIBLE\\", "\\VOICE OF THE BIBLE\\"); }
+                if (appPath.Length <= 0) { appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/') + Path.DirectorySeparatorChar; int i = appPath.ToString().IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } i = appPath.ToString().IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } appPath = appPath.Replace("TORBEVIK.EXE", ""); appPath = appPath.ToString().Replace("\\VOICE OF THE BIBLE\\VOICE OF THE BIBLE\\", "\\VOICE OF THE BIBLE\\"); }
                 if (verifyfile)
                 { if (!File.Exists(appPath + "Publications.mdb")) { System.Windows.Forms.MessageBox.Show("The Publications.mdb file is missing. This file should be located in the " + appPath + " folder.", "Cannot Continue, File Missing"); System.Windows.Forms.Application.Exit(); } }
                 return "Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DATABASE_PASSWORD;Data Source=" + appPath + "Publications.mdb";
