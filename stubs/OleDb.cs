@@ -102,7 +102,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbCommand : IDisposable
+    public class OleDbCommand
     {
         internal SqliteCommand Inner;
 
@@ -118,8 +118,6 @@ namespace System.Data.OleDb
         public int ExecuteNonQuery() { return Inner.ExecuteNonQuery(); }
 
         public object ExecuteScalar() { return Inner.ExecuteScalar(); }
-
-        public void Dispose() { Inner.Dispose(); }
     }
 
     // OLE DB binds parameters to the ? marks by position, whatever their names.
