@@ -783,7 +783,8 @@ namespace TORBEVIK
         private void btnRecord_Click(object sender, EventArgs e)
         {
             if (txtFileName.Text.Trim().Length == 0) { pgm.StatusLabel.Text = "Type a file name for the recording."; return; }
-            if (isp.StartRecording(AudioPath(NewAudioName()))) { recording = NewAudioName(); }
+            string file = NewAudioName();
+            if (isp.StartRecording(AudioPath(file))) { recording = file; }
         }
 
         private void btnConvert_Click(object sender, EventArgs e)
@@ -801,7 +802,8 @@ namespace TORBEVIK
             string files = "";
             foreach (ListViewItem li in isp.lv.SelectedItems) { files = files + li.Text + ","; }
             if (isp.lv.SelectedItems.Count < 2 || txtFileName.Text.Trim().Length == 0) { pgm.StatusLabel.Text = "Select two or more files and type a file name for the joined file."; return; }
-            if (pgm.ConvertAudio(AudioPath(NewAudioName()), files, "")) { AddAudioFile(NewAudioName(), "Joined " + files); }
+            string joined = NewAudioName();
+            if (pgm.ConvertAudio(AudioPath(joined), files, "")) { AddAudioFile(joined, "Joined " + files); }
             else { pgm.StatusLabel.Text = "Could not join " + files; }
         }
 
