@@ -630,7 +630,7 @@ namespace TORBEVIK
                 richbox.Paste();
                 if (ID > 0)
                 {
-                    string newtext = HandleQuotes(richbox.Text);
+                    string newtext = richbox.Text;
                     string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
                 }
                 StatusLabel.Text = "Inserted return";
@@ -663,9 +663,7 @@ namespace TORBEVIK
                 string segment = "";
                 if (ChapName.IndexOf(" ")>3) //If current node is a chapter, then insert a half chapter between two chapters
                 { max = System.Convert.ToInt32(ChapName.Substring(ChapName.IndexOf(" ") + 1).Trim()) + 1; segment = (max - 1).ToString() + ".5"; }
-                nt1 = HandleQuotes(nt1);
                 sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", nt1);
-                nt2 = HandleQuotes(nt2);
                 sql = "Select * from PubText Where PubTextID = " + ID; InsertDB(sql, "Text", nt2, "PublicationID", ID2.ToString(), "Section", "Chapter " + max, "Chapter", " ", "Order", segment.ToString(), "ChapterOrder", segment.ToString());
                 sql = "Select * from PubText Where PublicationID = " + ID2.ToString() + " Order by [ChapterOrder] asc";
                 OleDbDataAdapter da = new OleDbDataAdapter(); DataSet ds = new DataSet("ds"); OpenDataAdapter(ref da, sql, ref conn); OpenDataSet(ref da, ref ds);
@@ -700,7 +698,7 @@ namespace TORBEVIK
                 richbox.Paste();
                 if (ID > 0)
                 {
-                    string newtext = HandleQuotes(richbox.Text);
+                    string newtext = richbox.Text;
                     string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "Select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "Text", newtext); menuationtaken = "b";
                 }
             }
@@ -718,7 +716,7 @@ namespace TORBEVIK
                     richbox.Paste(); 
                     if (ID > 0)
                     {
-                        string newtext = HandleQuotes(richbox.Text); string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                        string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
 
                         string dname = p.pgm.svalue1; string notetext = p.pgm.svalue2; if (p.pgm.svalue1.Length > 30) { dname = p.pgm.svalue1.Substring(0, 30); } string catid = "0"; string sql2 = "";
                         if (p.cboCategory2.Text.Length > 0) { sql2 = getDBValue("Select ListID from Lists Where [Description] = '" + HandleQuotes(p.cboCategory2.Text) + "'"); if (sql2.Length > 0) { catid = sql2; } }
@@ -758,7 +756,7 @@ namespace TORBEVIK
                             richbox.HideSelection = false;
                             if (ID > 0)
                             {
-                                string newtext = HandleQuotes(richbox.Text); string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                                string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
 
                                 intag = intag.Replace("<n", "");
                                 intag = intag.Replace("<", ""); intag = intag.Replace(">", ""); Execute("Delete From Bookmarks Where Abbreviation = '" + HandleQuotes(intag) + "'", ref conn);
@@ -859,7 +857,7 @@ namespace TORBEVIK
                     richbox.Paste();
                     if (ID > 0)
                     {
-                        string newtext = HandleQuotes(richbox.Text); string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                        string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
 
                         string dname = p.pgm.svalue1; string catid = "0"; string sql2 = "";
                         if (p.cboCategory2.Text.Length > 0) { sql2 = getDBValue("Select ListID from Lists Where [Description] = '" + HandleQuotes(p.cboCategory2.Text) + "'"); if (sql2.Length > 0) { catid = sql2; } }
@@ -886,7 +884,7 @@ namespace TORBEVIK
                 {
                     int x2 = richbox.SelectionStart + x1;
                     richbox.SelectionStart = x2;
-                    while (posadd < 18) { posadd = posadd + 1; richbox.SelectionLength = posadd; str = richbox.SelectedText; maxstart = str.IndexOf(etag); if (maxstart > 0) { richbox.SelectionLength = posadd; string bkid = richbox.SelectedText.Substring(2, richbox.SelectedText.Length - 3); Execute("Delete From Bookmarks Where [abbreviation] = '" + HandleQuotes(bkid) + "'", ref conn); System.Windows.Forms.Application.DoEvents(); richbox.Cut(); richbox.SelectionLength = 0; if (ID > 0) { string newtext = HandleQuotes(richbox.Text); string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext); } break; } }
+                    while (posadd < 18) { posadd = posadd + 1; richbox.SelectionLength = posadd; str = richbox.SelectedText; maxstart = str.IndexOf(etag); if (maxstart > 0) { richbox.SelectionLength = posadd; string bkid = richbox.SelectedText.Substring(2, richbox.SelectedText.Length - 3); Execute("Delete From Bookmarks Where [abbreviation] = '" + HandleQuotes(bkid) + "'", ref conn); System.Windows.Forms.Application.DoEvents(); richbox.Cut(); richbox.SelectionLength = 0; if (ID > 0) { string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext); } break; } }
                     posadd = 0; while (posadd < 1500)
                     {
                         posadd = posadd + 1; richbox.SelectionLength = posadd; str = richbox.SelectedText; maxstart = str.IndexOf(stag + "/b" + etag); if (maxstart > 0) { richbox.SelectionStart = richbox.SelectionStart + richbox.SelectionLength - 4; richbox.SelectionLength = 4; if (richbox.SelectedText.IndexOf(stag + "/b" + etag) < 0) { break; } richbox.Cut(); richbox.SelectionLength = 0;
@@ -918,7 +916,7 @@ namespace TORBEVIK
                     if (j > 0 && j > i)
                     { string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); s2 = replacechars(s2, stag + "/b" + etag, "", true); fulltext = s1 + s2; sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", fulltext); } 
                     else
-                    { string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); s2 = replacechars(s2, stag + "/b" + etag, "", true); fulltext = s1 + s2; sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", HandleQuotes(fulltext)); }
+                    { string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); s2 = replacechars(s2, stag + "/b" + etag, "", true); fulltext = s1 + s2; sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", fulltext); }
                 }
             }
             catch (Exception exc) { Er(0, exc, "Deletebookmark"); }
@@ -933,7 +931,7 @@ namespace TORBEVIK
                 int i = fulltext.IndexOf(tag); if (i > 0)
                 {
                     string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); int j = s2.IndexOf(stag + "/n" + etag); s2 = s2.Substring(j + 4); fulltext = s1 + s2;
-                    sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", HandleQuotes(fulltext));
+                    sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", fulltext);
                 }
             }
             catch (Exception exc)
@@ -1099,7 +1097,7 @@ namespace TORBEVIK
                 myid = System.Convert.ToInt32(myids);
                 string bk = stext; bk = bk.Trim(); string bk2 = bk;
                 OleDbDataAdapter da = new OleDbDataAdapter(); DataSet ds = new DataSet("ds"); OpenDataAdapter(ref da, "Select Top 1 * From PubText", ref conn); OpenDataSet(ref da, ref ds);
-                DataRow newRow = ds.Tables[0].NewRow(); newRow["PublicationID"] = myid; newRow["Section"] = "Chapter 1"; newRow["Chapter"] = " "; newRow["Text"] = HandleQuotes(bk2); newRow["Order"] = 1; newRow["ChapterOrder"] = 1; newRow["Created"] = System.DateTime.Now.ToString();
+                DataRow newRow = ds.Tables[0].NewRow(); newRow["PublicationID"] = myid; newRow["Section"] = "Chapter 1"; newRow["Chapter"] = " "; newRow["Text"] = bk2; newRow["Order"] = 1; newRow["ChapterOrder"] = 1; newRow["Created"] = System.DateTime.Now.ToString();
                 ds.Tables[0].Rows.Add(newRow); da.Update(ds);
                 ds.Dispose(); da.Dispose();
                 return true;

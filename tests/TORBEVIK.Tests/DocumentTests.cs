@@ -98,21 +98,22 @@ namespace TORBEVIK.Tests
         {
             Ui.Run(f =>
             {
-                RichTextBox rt = Ui.Import(f, "Edit6", "First line.\nSecond line.");
+                RichTextBox rt = Ui.Import(f, "Edit6", "First line's.\nSecond line's.");
+                Assert.Equal("First line's.\nSecond line's.", Ui.Text("Edit6"));
                 KeyPressEventArgs key = new KeyPressEventArgs('x');
                 Ui.Call(f, "rtText_KeyPress", rt, key);
                 Assert.False(key.Handled);
 
                 Ui.TextMenu(f, 5, 0, "Insert Return at Cursor");
-                Assert.Equal("First\n\n line.\nSecond line.", Ui.Text("Edit6"));
+                Assert.Equal("First\n\n line's.\nSecond line's.", Ui.Text("Edit6"));
                 Ui.TextMenu(f, 5, 2, "Delete Highlighted Return(s)");
-                Assert.Equal("First line.\nSecond line.", Ui.Text("Edit6"));
+                Assert.Equal("First line's.\nSecond line's.", Ui.Text("Edit6"));
 
                 List<string> asked = new List<string>();
                 Ui.TextMenu(f, rt.Text.IndexOf("Second"), 0, "Insert Chapter Break", Ui.Message(asked, DialogResult.Yes));
                 Assert.True(Ui.Wait(() => asked.Count == 1 && Ui.Text("Edit6", "Chapter 2") != null));
-                Assert.Equal("First line.\n", Ui.Text("Edit6"));
-                Assert.Equal("Second line.", Ui.Text("Edit6", "Chapter 2"));
+                Assert.Equal("First line's.\n", Ui.Text("Edit6"));
+                Assert.Equal("Second line's.", Ui.Text("Edit6", "Chapter 2"));
                 Ui.Select(f, "Edit6 (Edit6)", "Chapter 2");
 
                 // Documents that were not imported stay read-only.
