@@ -1,5 +1,6 @@
 -- The Publications database. The database stand-in runs this when Publications.mdb is missing.
--- Dates are kept as text, in the form the program writes them. Yes/No fields hold -1 or 0.
+-- Dates are kept as text, in the form the program writes them; the dates the program sorts on order as
+-- dates through the JetDate collation of the database stand-in. Yes/No fields hold -1 or 0.
 CREATE TABLE [System] (NumberOfRuns INTEGER DEFAULT 0, Messages TEXT DEFAULT '', MN TEXT DEFAULT '', ISPCode TEXT DEFAULT '',
   [Exp] INTEGER DEFAULT 0, InstDate TEXT DEFAULT '', Font3 TEXT DEFAULT '', Font4 TEXT DEFAULT '', Font5 TEXT DEFAULT '',
   Font8 TEXT DEFAULT '', Font9 TEXT DEFAULT '', Font10 TEXT DEFAULT '');
@@ -7,14 +8,14 @@ CREATE TABLE Publications (PublicationID INTEGER PRIMARY KEY AUTOINCREMENT, Titl
   Created TEXT, [Order] INTEGER DEFAULT 0, Selected INTEGER DEFAULT -1, Enabled INTEGER DEFAULT -1);
 CREATE TABLE PubText (PubTextID INTEGER PRIMARY KEY AUTOINCREMENT, PublicationID INTEGER, [Section] TEXT, Chapter TEXT,
   [Text] TEXT, [Order] REAL, ChapterOrder TEXT, Created TEXT);
-CREATE TABLE Bookmarks (BookmarkID INTEGER PRIMARY KEY AUTOINCREMENT, Created TEXT, Description TEXT, CategoryID INTEGER,
+CREATE TABLE Bookmarks (BookmarkID INTEGER PRIMARY KEY AUTOINCREMENT, Created TEXT COLLATE JetDate, Description TEXT, CategoryID INTEGER,
   TypeCode TEXT, Abbreviation TEXT, PubTextID INTEGER, PublicationID INTEGER, Enabled INTEGER DEFAULT -1,
   [Section] TEXT, Chapter TEXT, Selected INTEGER DEFAULT 0);
 CREATE TABLE Lists (ListID INTEGER PRIMARY KEY AUTOINCREMENT, Description TEXT, ListType INTEGER);
 CREATE TABLE AudioFiles (AudioFilesID INTEGER PRIMARY KEY AUTOINCREMENT, FileName TEXT, Description TEXT, CategoryID INTEGER,
-  Created TEXT, Selected INTEGER DEFAULT 0, [Order] INTEGER DEFAULT 0);
+  Created TEXT COLLATE JetDate, Selected INTEGER DEFAULT 0, [Order] INTEGER DEFAULT 0);
 CREATE TABLE Schedules (ScheduleID INTEGER PRIMARY KEY AUTOINCREMENT, AudioFile TEXT, Created TEXT, Description TEXT,
-  CategoryID INTEGER, StartDate TEXT, EndDate TEXT, Status TEXT, DaysOfWeek TEXT, TimesPlayed INTEGER DEFAULT 0, LastPlayed TEXT);
+  CategoryID INTEGER, StartDate TEXT COLLATE JetDate, EndDate TEXT, Status TEXT, DaysOfWeek TEXT, TimesPlayed INTEGER DEFAULT 0, LastPlayed TEXT);
 CREATE TABLE Dictionary (DictionaryID INTEGER PRIMARY KEY AUTOINCREMENT, Input TEXT, Output TEXT, Status TEXT, CategoryID INTEGER DEFAULT 0);
 
 INSERT INTO [System] (NumberOfRuns) VALUES (0);

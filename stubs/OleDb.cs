@@ -19,6 +19,7 @@ namespace System.Data.OleDb
         {
             SqliteFunction.RegisterFunction(typeof(JetCstr));
             SqliteFunction.RegisterFunction(typeof(JetInstr));
+            SqliteFunction.RegisterFunction(typeof(JetDate));
         }
 
         // The Data Source names the database file; the provider and password are Jet's business.
@@ -99,6 +100,19 @@ namespace System.Data.OleDb
         {
             if (args[0] == null || args[0] is DBNull || args[1] == null || args[1] is DBNull) { return null; }
             return Convert.ToString(args[0]).IndexOf(Convert.ToString(args[1]), StringComparison.OrdinalIgnoreCase) + 1;
+        }
+    }
+
+    // Jet orders Date/Time fields by time; here dates are text, so the date columns that the
+    // program sorts on are declared COLLATE JetDate in Publications.sql.
+    [SqliteFunction(Name = "JetDate", FuncType = FunctionType.Collation)]
+    internal class JetDate : SqliteFunction
+    {
+        public override int Compare(string param1, string param2)
+        {
+            DateTime d1, d2;
+            if (DateTime.TryParse(param1, out d1) && DateTime.TryParse(param2, out d2)) { return d1.CompareTo(d2); }
+            return string.CompareOrdinal(param1, param2);
         }
     }
 

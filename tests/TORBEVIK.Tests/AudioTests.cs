@@ -93,12 +93,13 @@ namespace TORBEVIK.Tests
             {
                 Ui.Db("Insert into AudioFiles (FileName, Description, CategoryID, Created) Values('b11.wav', 'Newer', 1, '12/01/2026 10:00:00')");
                 Ui.Db("Insert into AudioFiles (FileName, Description, CategoryID, Created) Values('a11.wav', 'Older', 1, '01/01/2026 10:00:00')");
+                Ui.Db("Insert into AudioFiles (FileName, Description, CategoryID, Created) Values('c11.wav', 'Next year', 1, '01/05/2027 09:00:00')");
                 CheckBox byDate = Ui.Get<CheckBox>(f, "chkSortByDate");
                 Func<string[]> names = () => f.isp.lv.Items.Cast<ListViewItem>().Select(i => i.Text).Where(n => n.EndsWith("11.wav")).ToArray();
                 byDate.Checked = false;
-                Assert.Equal(new[] { "a11.wav", "b11.wav" }, names());
+                Assert.Equal(new[] { "a11.wav", "b11.wav", "c11.wav" }, names());
                 byDate.Checked = true;
-                Assert.Equal(new[] { "b11.wav", "a11.wav" }, names());
+                Assert.Equal(new[] { "c11.wav", "b11.wav", "a11.wav" }, names());
                 ListViewItem newer = f.isp.lv.Items.Cast<ListViewItem>().First(i => i.Text == "b11.wav");
                 Assert.Equal(new[] { "Newer", "General", "12/01/2026 10:00:00" }, newer.SubItems.Cast<ListViewItem.ListViewSubItem>().Skip(1).Select(s => s.Text));
             });
