@@ -911,7 +911,7 @@ namespace TORBEVIK
                 Execute("Delete From Bookmarks Where Bookmarkid = " + bkid, ref conn);
                 string sql = "select [Text] from PubText Where PubTextID = " + pubtextid.ToString(); string fulltext = getDBValue(sql); if (fulltext.Length <= 9) { return; }
                 int i = fulltext.IndexOf(tag); int j = fulltext.IndexOf(stag + "/b" + etag);
-                if (i > 0)
+                if (i >= 0)
                 {
                     if (j > 0 && j > i)
                     { string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); s2 = replacechars(s2, stag + "/b" + etag, "", true); fulltext = s1 + s2; sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", fulltext); } 
@@ -928,7 +928,7 @@ namespace TORBEVIK
             {
                 Execute("Delete From Bookmarks Where Bookmarkid = " + bkid, ref conn);
                 string sql = "Select [Text] from PubText Where PubTextID = " + pubtextid.ToString(); string fulltext = getDBValue(sql); if (fulltext.Length <= 9) { return; }
-                int i = fulltext.IndexOf(tag); if (i > 0)
+                int i = fulltext.IndexOf(tag); if (i >= 0)
                 {
                     string s1 = fulltext.Substring(0, i); string s2 = fulltext.Substring(i + tag.Length); int j = s2.IndexOf(stag + "/n" + etag); s2 = s2.Substring(j + 4); fulltext = s1 + s2;
                     sql = "select * from PubText Where PubTextID = " + pubtextid; UpdateDB(sql, "[Text]", fulltext);

@@ -39,8 +39,8 @@ namespace TORBEVIK.Tests
             {
                 const string text = "In the beginning was the Word, and the Word was with God.";
                 RichTextBox rt = Ui.Import(f, "Marks8", text);
-                Ui.TextMenu(f, 17, 7, "Bookmark Highlighted", Enter("The Word", "bw8"));
-                string marked = text.Insert(24, "</b>").Insert(17, "<bbw8>");
+                Ui.TextMenu(f, 0, 16, "Bookmark Highlighted", Enter("The Word", "bw8"));
+                string marked = text.Insert(16, "</b>").Insert(0, "<bbw8>");
                 Assert.Equal(marked, Ui.Text("Marks8"));
                 Ui.TextMenu(f, rt.Text.IndexOf("and the"), 0, "Insert Note at Cursor", Enter("With God", "nw8"));
                 Assert.Equal(marked.Insert(marked.IndexOf("and the"), "<nnw8>With God</n>"), Ui.Text("Marks8"));
