@@ -1526,7 +1526,7 @@ namespace TORBEVIK
                 }
                 return true;
             }
-            catch (Exception exc) { Er(0, exc, "WriteFile"); return false; }
+            catch (Exception exc) { if (fname != appPath + appAbbreviation + ".log") { Er(0, exc, "WriteFile"); } return false; }
         }
 
         public bool SmallTimer(int atime, string findfile)

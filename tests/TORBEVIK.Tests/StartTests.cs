@@ -46,6 +46,12 @@ namespace TORBEVIK.Tests
                 string last = File.ReadAllLines(Path.Combine(Ui.Dir, "TORBEVIK.log")).Last();
                 Assert.StartsWith("- Error: ", last);
                 Assert.Contains(", GetDBValue, ", last);
+
+                // A log that can't be written is left out; the error is still caught.
+                string folder = f.pgm.appPath;
+                f.pgm.appPath = Path.Combine(Ui.Dir, "missing22") + Path.DirectorySeparatorChar;
+                Assert.Equal("", f.pgm.getDBValue("Select Nothing from Nowhere"));
+                f.pgm.appPath = folder;
             });
         }
     }
