@@ -1093,7 +1093,7 @@ namespace TORBEVIK
                 Application.DoEvents(); Application.DoEvents(); Application.DoEvents(); Application.DoEvents(); System.Windows.Forms.Application.DoEvents(); Application.DoEvents(); System.Windows.Forms.Application.DoEvents();
                 Application.DoEvents(); Application.DoEvents(); System.Windows.Forms.Application.DoEvents(); Application.DoEvents(); System.Windows.Forms.Application.DoEvents();
                 Application.DoEvents(); Application.DoEvents(); Application.DoEvents();
-                string myids = getDBValue("Select PublicationID from Publications Where [Title] = '" + HandleQuotes(sname) + "'");
+                string myids = getDBValue("Select PublicationID from Publications Where [Title] = '" + HandleQuotes(sname) + "' Order by PublicationID desc");
                 myid = System.Convert.ToInt32(myids);
                 string bk = stext; bk = bk.Trim(); string bk2 = bk;
                 OleDbDataAdapter da = new OleDbDataAdapter(); DataSet ds = new DataSet("ds"); OpenDataAdapter(ref da, "Select Top 1 * From PubText", ref conn); OpenDataSet(ref da, ref ds);

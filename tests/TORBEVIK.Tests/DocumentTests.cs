@@ -87,6 +87,11 @@ namespace TORBEVIK.Tests
                 Ui.Click(f, Ui.Get<Button>(f, "btnFind"));
                 Assert.Equal("ways", rt.SelectedText);
 
+                // The same title again: the text goes to the new publication.
+                File.WriteAllText(Path.Combine(Path.GetTempPath(), "Proverbs3.txt"), "Lean not unto thine own understanding.");
+                f.ImportFile(Path.Combine(Path.GetTempPath(), "Proverbs3.txt"));
+                Assert.Equal("Lean not unto thine own understanding.", Ui.Db("Select [Text] from PubText Where PublicationID = (Select Max(PublicationID) from Publications Where Title = ?)", "Proverbs3"));
+
                 // Other files go through ExtractText, whose C\C.Exe is not here.
                 f.ImportFile(Path.Combine(Ui.Dir, "Publications.sql"));
                 Assert.StartsWith("Could not read the text of", f.pgm.StatusLabel.Text);
