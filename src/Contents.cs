@@ -174,7 +174,7 @@ namespace TORBEVIK
                 {
                     s = replacechars(s, chars, tempc, true);
                     ispresent = true;
-                    if ((s.Length >= (i + tempc.Length + 1)))
+                    if ((s.Length >= (i + tempc.Length + 3)))
                     { let1 = s.Substring((i + tempc.Length + 1), 1); let2 = s.Substring((i + tempc.Length + 2), 1); if (letters.IndexOf(let1) >= 0 && letters.IndexOf(let2) >= 0) { if (i > 0) { s = s.Substring(0, i) + s.Substring(i + tempc.Length); } else { s = s.Substring(tempc.Length + 1); } } }
                     i = s.IndexOf(chars);
                 }
@@ -434,11 +434,11 @@ namespace TORBEVIK
                     System.Windows.Forms.TreeNode btn = tv.SelectedNode.Parent;
                     if (NodesToSkip > 0) { btn = tv.SelectedNode; }
                     if (btn == null) { return atn; } string aname = btn.Text.ToString();
-                    for (int ctr = NodesToSkip; ctr < btn.Nodes.Count - 1; ctr++)
+                    for (int ctr = NodesToSkip; ctr < btn.Nodes.Count; ctr++)
                     {
                         string cname = btn.Nodes[ctr].Text.ToString();
                         if (searchtag) { t = (string)btn.Nodes[ctr].Tag.ToString(); } else { t = btn.Nodes[ctr].Text.ToString(); }
-                        if (t.IndexOf(tag) > 0) { return btn.Nodes[ctr]; }
+                        if (t.IndexOf(tag) >= 0) { return btn.Nodes[ctr]; }
                     } return atn;
                 }
                 if (level == 2)
@@ -731,7 +731,7 @@ namespace TORBEVIK
 
         private bool ContainsTwoStrings(string s1, string s2, string s3)
         {
-            int first = s1.IndexOf(s2); int second = s1.IndexOf(s2);
+            int first = s1.IndexOf(s2); int second = s1.IndexOf(s3);
             if (first > 0 && second > 0 && second < first) { return true; }
             return false;
         }
@@ -1364,9 +1364,9 @@ namespace TORBEVIK
                         p.progressBar2.Increment(1);
                         DataRow mybk2 = ds2.Tables[0].Rows[ehh];
                         string chkstr = mybk2["Section"].ToString();
-                        if (oldman.IndexOf(chkstr) == -1)
+                        if (oldman.IndexOf("|" + chkstr + "|") == -1)
                         {
-                            oldman = oldman + chkstr;
+                            oldman = oldman + "|" + chkstr + "|";
                             if (oldchap != mybk2["Section"].ToString() && mybk2["Section"].ToString() != prev && mybk2["Section"].ToString().Length > 0)
                             {
                                 oldchap = mybk2["Section"].ToString(); prevouschap = prevouschap + 1; t1 = new System.Windows.Forms.TreeNode(); t1.SelectedImageIndex = 1; t1.ImageIndex = 0;
