@@ -1406,10 +1406,9 @@ namespace TORBEVIK
         }
 
         /// <summary>
-        /// Static, so one timer is shared by every instance of this form. Each constructor adds its
-        /// own Tick handler to it.
+        /// Each instance of this form has its own timer, and its constructor adds the Tick handler.
         /// </summary>
-        private static System.Windows.Forms.Timer atimer = new System.Windows.Forms.Timer();
+        private System.Windows.Forms.Timer atimer = new System.Windows.Forms.Timer();
         private void HandleVisualTimer(object sender, EventArgs e)
         {
             showvisual(1, "");

@@ -111,6 +111,8 @@ namespace TORBEVIK.Tests
             Ui.Run(f =>
             {
                 Listed(f, "play12.wav", 1.5);
+                iSpeechTTS closed = new iSpeechTTS("", true);
+                closed.Dispose();
                 Ui.Click(f, f.isp.btnPlay);
                 Assert.Equal("Status: playing play12.wav", f.isp.lblAudioStatus.Text);
                 Assert.True(Ui.Wait(() => f.isp.gbPosition.Text.EndsWith(" of 1500 miliseconds") && f.isp.tb.Value > 0));
@@ -121,6 +123,7 @@ namespace TORBEVIK.Tests
                 Assert.Equal(1, f.isp.PlayState);
                 Assert.True(Ui.Wait(() => f.isp.PlayState == 0, 10));
                 Assert.Equal("Status: waiting...", f.isp.lblAudioStatus.Text);
+                Assert.Equal("", closed.gbPosition.Text);
 
                 List<string> said = new List<string>();
                 Ui.Steps(Ui.Message(said));
