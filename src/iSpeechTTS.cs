@@ -309,7 +309,7 @@ namespace TORBEVIK
                 }
                 audioObj.setOptionalCommands("startpadding", spacebefore.ToString());
                 audioObj.setOptionalCommands("endpadding", spaceafter.ToString());
-                audioObj.setOptionalCommands("speed", "0");
+                audioObj.setOptionalCommands("speed", speed.ToString());
                 err = 0;
                 TTSResult result = audioObj.speak(text);
                 err = 2;

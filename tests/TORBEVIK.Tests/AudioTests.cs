@@ -75,6 +75,8 @@ namespace TORBEVIK.Tests
                 Assert.True(Loudest(Audio("speech10.wav")) > 3000);
                 Assert.Equal("speech10.wav", f.isp.lv.SelectedItems[0].Text);
                 Assert.Equal(text.Substring(0, 50), f.isp.lv.SelectedItems[0].SubItems[1].Text);
+                Assert.True(f.isp.TextToVoice(text, Audio("fast10.wav"), "", 0, 0, 10, false));
+                Assert.True(Stubs.WavFile.Parse(File.ReadAllBytes(Audio("fast10.wav"))).LengthMS < Stubs.WavFile.Parse(File.ReadAllBytes(Audio("speech10.wav"))).LengthMS * 0.8);
 
                 name.Text = "speech10.mp3";
                 Ui.Click(f, Ui.Get<Button>(f, "btnTextToVoice"));
