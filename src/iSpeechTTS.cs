@@ -326,10 +326,15 @@ namespace TORBEVIK
                 }
                 FileStream f = new FileStream(filename, FileMode.Create);
                 BinaryWriter w = new BinaryWriter(f);
-                w.Write(buffer, 0, buffer.Length);
-
-                w.Close();
-                f.Close();
+                try
+                {
+                    w.Write(buffer, 0, buffer.Length);
+                }
+                finally
+                {
+                    w.Close();
+                    f.Close();
+                }
                 return true;
             }
             catch (Exception x)
@@ -834,7 +839,7 @@ namespace TORBEVIK
                                     ProcessAudioData(wbuf);
                                 }
                             }
-                            catch (Exception e) { }
+                            catch (Exception e) { pgm.Er(0, e, "WndProc"); Terminate(); }
                         }
 
                         if (gch.IsAllocated)
@@ -1059,7 +1064,9 @@ namespace TORBEVIK
             }
             catch (Exception e)
             {
-                // Don't bother me, please.
+                // Feeding stops here, so the device and streams are released.
+                pgm.Er(0, e, "ProcessAudioData");
+                Terminate();
             }
         }
 
@@ -1160,7 +1167,7 @@ namespace TORBEVIK
                     // For example a 4096-byte buffer with 1000 bytes read gets 3096 bytes set.
                     if (cbSize > recvBytes)
                     {
-                        MemorySet(pbData, 128, cbSize - recvBytes);
+                        MemorySet((IntPtr)((long)pbData + recvBytes), 128, cbSize - recvBytes);
                     }
                     break;
 
@@ -1168,7 +1175,7 @@ namespace TORBEVIK
                 default:
                     if (cbSize > recvBytes)
                     {
-                        MemorySet(pbData, 0, cbSize - recvBytes);
+                        MemorySet((IntPtr)((long)pbData + recvBytes), 0, cbSize - recvBytes);
                     }
                     break;
             }
@@ -1383,7 +1390,7 @@ namespace TORBEVIK
                         AllocFFTData();
                         ComputeFFT(_waveBuffer[0]);
                         IntPtr ptrPos = _waveBuffer[0].AudioData;
-                        long holdPos = (int)ptrPos + -2056;
+                        long holdPos = (long)ptrPos + -2056;
                         _waveBuffer[0].AudioData = (IntPtr)holdPos;
                         lastaudioposition = (int)holdPos;
                     }
