@@ -26,11 +26,10 @@ namespace TORBEVIK
         public string filein = "";
         public string currentfile = "";
         /// <summary>
-        /// Must keep 19 entries to match NUM_FREQUENCY and the length of _meterData. Change all
-        /// three together.
+        /// One band for each of the NUM_FREQUENCY levels in _meterData: keep NUM_FREQUENCY entries.
         /// </summary>
         private int[] METER_FREQUENCY = new int[] { 30, 60, 80, 90, 100, 150, 200, 330, 480, 660, 880, 1000, 1500, 2000, 3000, 5000, 8000, 12000, 16000 };
-        private int[] _meterData = new int[19];
+        private int[] _meterData = new int[NUM_FREQUENCY];
         private bool dovisual = false;
         private int lastaudioposition = 0;
         public int mmr = 0;
@@ -177,7 +176,7 @@ namespace TORBEVIK
                 {
                     // Recording time adds up timer ticks rather than measuring the clock. Pause
                     // stops the timer, so paused time is not counted.
-                    aRecordTime = aRecordTime + Convert.ToInt32(atimer.Interval);
+                    aRecordTime = aRecordTime + atimer.Interval;
                     this.gbPosition.Text = "Recording Time: " + aRecordTime + " miliseconds";
                 }
             }
@@ -417,7 +416,6 @@ namespace TORBEVIK
                     atimer.Stop();
                     if (ConvertOutput)
                     {
-                        string outfil = pgm.appPath + "Audio Files\\";
                         pgm.ConvertAudio("", infile, outfile);
                         Application.DoEvents();
                     }
@@ -811,7 +809,7 @@ namespace TORBEVIK
         {
             switch (m.Msg)
             {
-                case (int)WM_AUDIO_DONE:
+                case WM_AUDIO_DONE:
                     {
                         // LParam carries the GCHandle allocated in ProcessEvent for this buffer.
                         // It must be freed below, on every path, or the buffer stays pinned in the
@@ -847,7 +845,7 @@ namespace TORBEVIK
                     }
                     break;
 
-                case (int)WM_MIXM_CONTROL_CHANGE:
+                case WM_MIXM_CONTROL_CHANGE:
                     {
                         if (_mixerDevice != null && _mixerDevice.IsOpen())
                         {
@@ -1372,7 +1370,6 @@ namespace TORBEVIK
                 _numOutBuffers = 0;
 
                 WaveBuffer wbuf = _waveBuffer[0];
-                int cbSize = _waveBuffer[0].BufferLength;
                 Interlocked.Increment(ref _numOutBuffers);
                 // The meter gets a first reading before the timer starts its updates.
                 ComputeFFT(wbuf);
