@@ -413,7 +413,7 @@ namespace TORBEVIK
         {
             try
             {
-                if (appPath.Length <= 0) { appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/') + Path.DirectorySeparatorChar; int i = appPath.ToString().IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } i = appPath.ToString().IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } appPath = appPath.Replace("TORBEVIK.EXE", ""); appPath = appPath.ToString().Replace("\\VOICE OF THE BIBLE\\VOICE OF THE BIBLE\\", "\\VOICE OF THE BIBLE\\"); }
+                if (appPath.Length <= 0) { appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/') + Path.DirectorySeparatorChar; int i = appPath.IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } i = appPath.IndexOf("\\bin"); if (i > -1) { appPath = appPath.Substring(0, i + 1); } appPath = appPath.Replace("TORBEVIK.EXE", ""); appPath = appPath.Replace("\\VOICE OF THE BIBLE\\VOICE OF THE BIBLE\\", "\\VOICE OF THE BIBLE\\"); }
                 if (verifyfile)
                 { if (!File.Exists(appPath + "Publications.mdb")) { System.Windows.Forms.MessageBox.Show("The Publications.mdb file is missing. This file should be located in the " + appPath + " folder.", "Cannot Continue, File Missing"); System.Windows.Forms.Application.Exit(); } }
                 return "Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DATABASE_PASSWORD;Data Source=" + appPath + "Publications.mdb";
@@ -433,11 +433,11 @@ namespace TORBEVIK
                 {
                     System.Windows.Forms.TreeNode btn = tv.SelectedNode.Parent;
                     if (NodesToSkip > 0) { btn = tv.SelectedNode; }
-                    if (btn == null) { return atn; } string aname = btn.Text.ToString();
+                    if (btn == null) { return atn; } string aname = btn.Text;
                     for (int ctr = NodesToSkip; ctr < btn.Nodes.Count; ctr++)
                     {
-                        string cname = btn.Nodes[ctr].Text.ToString();
-                        if (searchtag) { t = (string)btn.Nodes[ctr].Tag.ToString(); } else { t = btn.Nodes[ctr].Text.ToString(); }
+                        string cname = btn.Nodes[ctr].Text;
+                        if (searchtag) { t = btn.Nodes[ctr].Tag.ToString(); } else { t = btn.Nodes[ctr].Text; }
                         if (t.IndexOf(tag) >= 0) { return btn.Nodes[ctr]; }
                     } return atn;
                 }
@@ -446,7 +446,7 @@ namespace TORBEVIK
                     System.Windows.Forms.TreeNode ctn = tv.SelectedNode.Parent.Parent; if (ctn == null) { return atn; }
                     for (int ctr = NodesToSkip; ctr < ctn.Nodes.Count; ctr++)
                     {
-                        string cname = ctn.Nodes[ctr].Text.ToString(); if (searchtag) { t = (string)ctn.Nodes[ctr].Tag.ToString(); } else { t = ctn.Nodes[ctr].Text.ToString(); }
+                        string cname = ctn.Nodes[ctr].Text; if (searchtag) { t = ctn.Nodes[ctr].Tag.ToString(); } else { t = ctn.Nodes[ctr].Text; }
                         if (getnextnode == true) { return ctn.Nodes[ctr]; } if (t.IndexOf(tag) >= 0 && getnextnode == false) { getnextnode = true; }
                     } return atn; }
                 return atn;
@@ -464,17 +464,17 @@ namespace TORBEVIK
                 if (searchtag) { tag = "-" + tag + "~"; }
                 for (int ctr = 0; ctr <= tv.Nodes.Count - 1; ctr++)
                 {
-                    if (searchtag) { t = (string)tv.Nodes[ctr].Tag.ToString(); } else { t = tv.Nodes[ctr].Text.ToString(); }
+                    if (searchtag) { t = tv.Nodes[ctr].Tag.ToString(); } else { t = tv.Nodes[ctr].Text; }
                     if (t.IndexOf(tag) > -1) { return tv.Nodes[ctr]; }
                     System.Windows.Forms.TreeNode btn = tv.Nodes[ctr]; if (btn == null) { return atn; }
                     for (int dctr = 0; dctr <= btn.Nodes.Count - 1; dctr++)
                     {
-                        if (searchtag) { t = (string)btn.Nodes[dctr].Tag.ToString(); } else { t = btn.Nodes[dctr].Text.ToString(); }
+                        if (searchtag) { t = btn.Nodes[dctr].Tag.ToString(); } else { t = btn.Nodes[dctr].Text; }
                         if (t.IndexOf(tag) > -1) { return btn.Nodes[dctr]; }
                         if (btn.Nodes[dctr].Nodes.Count > 0)
                         {
                             System.Windows.Forms.TreeNode ctn = btn.Nodes[dctr];
-                            if (ctn != null) { string aname = ctn.Text.ToString(); for (int ectr = 0; ectr <= ctn.Nodes.Count - 1; ectr++) { if (searchtag) { t = (string)ctn.Nodes[ectr].Tag.ToString(); } else { t = ctn.Nodes[ectr].Text.ToString(); } if (t.IndexOf(tag) > -1) { return ctn.Nodes[ectr]; } if (ctn.Nodes[ectr].Nodes.Count > 0) { System.Windows.Forms.TreeNode dtn = ctn.Nodes[ectr]; if (dtn != null) { string dname = dtn.Text.ToString(); for (int fctr = 0; fctr < dtn.Nodes.Count - 1; fctr++) { if (searchtag) { t = (string)dtn.Nodes[fctr].Tag.ToString(); } else { t = dtn.Nodes[fctr].Text.ToString(); } if (t.IndexOf(tag) > -1) { return dtn.Nodes[fctr]; } } } } } }
+                            if (ctn != null) { string aname = ctn.Text; for (int ectr = 0; ectr <= ctn.Nodes.Count - 1; ectr++) { if (searchtag) { t = ctn.Nodes[ectr].Tag.ToString(); } else { t = ctn.Nodes[ectr].Text; } if (t.IndexOf(tag) > -1) { return ctn.Nodes[ectr]; } if (ctn.Nodes[ectr].Nodes.Count > 0) { System.Windows.Forms.TreeNode dtn = ctn.Nodes[ectr]; if (dtn != null) { string dname = dtn.Text; for (int fctr = 0; fctr < dtn.Nodes.Count - 1; fctr++) { if (searchtag) { t = dtn.Nodes[fctr].Tag.ToString(); } else { t = dtn.Nodes[fctr].Text; } if (t.IndexOf(tag) > -1) { return dtn.Nodes[fctr]; } } } } } }
                         }
                     }
                 }
@@ -553,11 +553,11 @@ namespace TORBEVIK
                         if (inthis > -1)
                         {
                             tn = FindNodeKey(tv, rowSection["PubTextID"].ToString(), false, true, NodesToSkip);
-                            string firstchars = tn.Text.ToString();
+                            string firstchars = tn.Text;
                             if (firstchars.Length > 0)
                             {
                                 stopthis = false; tv.SelectedNode = tn;
-                                textfound = rtf.Text.ToString().ToUpper();
+                                textfound = rtf.Text.ToUpper();
                                 inthis = textfound.IndexOf(searchstr.ToUpper());
                                 if (inthis > -1) { rtf.SelectionStart = inthis + offset; rtf.SelectionLength = searchstr.Length; rtf.Select(inthis + offset, searchstr.Length); textfound = rtf.SelectedText; rtf.HideSelection = false; return true; }
                             }
@@ -664,7 +664,7 @@ namespace TORBEVIK
                 if (ChapName.IndexOf(" ")>3) //If current node is a chapter, then insert a half chapter between two chapters
                 { max = System.Convert.ToInt32(ChapName.Substring(ChapName.IndexOf(" ") + 1).Trim()) + 1; segment = (max - 1).ToString() + ".5"; }
                 sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", nt1);
-                sql = "Select * from PubText Where PubTextID = " + ID; InsertDB(sql, "Text", nt2, "PublicationID", ID2.ToString(), "Section", "Chapter " + max, "Chapter", " ", "Order", segment.ToString(), "ChapterOrder", segment.ToString());
+                sql = "Select * from PubText Where PubTextID = " + ID; InsertDB(sql, "Text", nt2, "PublicationID", ID2.ToString(), "Section", "Chapter " + max, "Chapter", " ", "Order", segment, "ChapterOrder", segment);
                 sql = "Select * from PubText Where PublicationID = " + ID2.ToString() + " Order by [ChapterOrder] asc";
                 OleDbDataAdapter da = new OleDbDataAdapter(); DataSet ds = new DataSet("ds"); OpenDataAdapter(ref da, sql, ref conn); OpenDataSet(ref da, ref ds);
                 for (int ctr = 0; ctr <= ds.Tables[0].Rows.Count - 1; ctr++)
@@ -1400,7 +1400,7 @@ namespace TORBEVIK
 
         public bool findingrid(ListView lv, string item, int column)
         {
-            try { string unknown; for (int ctr = 0; ctr < lv.Items.Count; ctr++) { if (column == 0) { unknown = lv.Items[ctr].Text; if (unknown == item) { lv.Items[ctr].Selected = true; lv.SelectedItems[0].EnsureVisible(); return true; } } else { unknown = lv.Items[ctr].SubItems[column].Text.ToString(); if (unknown == item) { lv.Items[ctr].Selected = true; lv.SelectedItems[0].EnsureVisible(); return true; } } } return false; }
+            try { string unknown; for (int ctr = 0; ctr < lv.Items.Count; ctr++) { if (column == 0) { unknown = lv.Items[ctr].Text; if (unknown == item) { lv.Items[ctr].Selected = true; lv.SelectedItems[0].EnsureVisible(); return true; } } else { unknown = lv.Items[ctr].SubItems[column].Text; if (unknown == item) { lv.Items[ctr].Selected = true; lv.SelectedItems[0].EnsureVisible(); return true; } } } return false; }
             catch (Exception exc) { Er(0, exc, "FindInGrid"); return false; }
         }
 
