@@ -204,7 +204,7 @@ namespace TORBEVIK
         {
             try
             {
-                string quote; quote = Convert.ToChar(34).ToString();
+                string quote = Convert.ToChar(34).ToString();
                 if (System.IO.File.Exists(appPath + "C\\o.txt")) { System.IO.File.Delete(appPath + "C\\o.txt"); }
                 string shellcommand = quote + appPath + "C\\C.Exe" + quote + " " + quote + src + quote + " " + quote + appPath + "C\\o.txt" + quote;
                 string shellcommand1 = quote + appPath + "C\\C.Exe" + quote + " " + quote + "needed.txt" + quote + " " + quote + appPath + "C\\needed2.txt" + quote;
@@ -214,14 +214,13 @@ namespace TORBEVIK
                 if (System.IO.File.Exists(appPath + "C\\needed2.txt")) { System.IO.File.Delete(appPath + "C\\needed2.txt"); }
                 ProcessStartInfo StartInfo1 = new System.Diagnostics.ProcessStartInfo(shellcommand1);
                 StartInfo1.RedirectStandardOutput = true; StartInfo1.UseShellExecute = false; StartInfo1.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden; StartInfo1.RedirectStandardOutput = true;
-                System.Diagnostics.Process.Start(StartInfo1); StartInfo = null; StartInfo1 = null;
+                System.Diagnostics.Process.Start(StartInfo1);
                 if (System.IO.File.Exists(appPath + "C\\needed2.txt")) { System.IO.File.Delete(appPath + "C\\needed2.txt"); }
                 if (System.IO.File.Exists(appPath + "C\\needed.txt")) { System.IO.File.Copy(appPath + "C\\needed.txt", appPath + "C\\needed2.txt"); }
                 if (System.IO.File.Exists(appPath + "C\\needed2.txt")) { System.IO.File.Delete(appPath + "C\\needed2.txt"); }
                 if (System.IO.File.Exists(appPath + "C\\needed.txt")) { System.IO.File.Copy(appPath + "C\\needed.txt", appPath + "C\\needed2.txt"); }
                 Application.DoEvents();
-                bool wewere = SmallTimer(4, appPath + "C\\o.txt");
-                if (wewere == false) { return false; }
+                if (!SmallTimer(4, appPath + "C\\o.txt")) { return false; }
                 if (System.IO.File.Exists(appPath + "C\\o2.txt")) { System.IO.File.Delete(appPath + "C\\o2.txt"); }
                 return true;
             }
@@ -231,7 +230,7 @@ namespace TORBEVIK
         public bool IsDate(string strDate)
         {
             Boolean blnIsDate = false;
-            try { DateTime mydt = DateTime.Parse(strDate); blnIsDate = true; }
+            try { DateTime.Parse(strDate); blnIsDate = true; }
             catch { }; return blnIsDate;
         }
 
@@ -252,7 +251,7 @@ namespace TORBEVIK
 
         public System.Drawing.Font GetFont(string fontarea, System.Drawing.Font tn)
         {
-            System.Drawing.Font afont = new System.Drawing.Font(tn, FontStyle.Bold); return afont;
+            return new System.Drawing.Font(tn, FontStyle.Bold);
         }
 
         public void OpenDataAdapter(ref OleDbDataAdapter da, string strSelect, ref OleDbConnection conn)
@@ -286,7 +285,7 @@ namespace TORBEVIK
         }
 
         public string HandleQuotes(string astr)
-        { astr = astr.Replace("'", "''"); return astr; }
+        { return astr.Replace("'", "''"); }
 
         public void OpenDataSet2(ref System.Data.OleDb.OleDbDataAdapter da3, string sql, ref DataSet ds3)
         {
@@ -433,10 +432,9 @@ namespace TORBEVIK
                 {
                     System.Windows.Forms.TreeNode btn = tv.SelectedNode.Parent;
                     if (NodesToSkip > 0) { btn = tv.SelectedNode; }
-                    if (btn == null) { return atn; } string aname = btn.Text;
+                    if (btn == null) { return atn; }
                     for (int ctr = NodesToSkip; ctr < btn.Nodes.Count; ctr++)
                     {
-                        string cname = btn.Nodes[ctr].Text;
                         if (searchtag) { t = btn.Nodes[ctr].Tag.ToString(); } else { t = btn.Nodes[ctr].Text; }
                         if (t.IndexOf(tag) >= 0) { return btn.Nodes[ctr]; }
                     } return atn;
@@ -446,13 +444,13 @@ namespace TORBEVIK
                     System.Windows.Forms.TreeNode ctn = tv.SelectedNode.Parent.Parent; if (ctn == null) { return atn; }
                     for (int ctr = NodesToSkip; ctr < ctn.Nodes.Count; ctr++)
                     {
-                        string cname = ctn.Nodes[ctr].Text; if (searchtag) { t = ctn.Nodes[ctr].Tag.ToString(); } else { t = ctn.Nodes[ctr].Text; }
+                        if (searchtag) { t = ctn.Nodes[ctr].Tag.ToString(); } else { t = ctn.Nodes[ctr].Text; }
                         if (getnextnode == true) { return ctn.Nodes[ctr]; } if (t.IndexOf(tag) >= 0 && getnextnode == false) { getnextnode = true; }
                     } return atn; }
                 return atn;
             }
             catch (Exception exc)
-            { Er(0, exc, "FindNode"); System.Windows.Forms.TreeNode newtn = new TreeNode(); return newtn; }
+            { Er(0, exc, "FindNode"); return new TreeNode(); }
         }
 
         public System.Windows.Forms.TreeNode FindNodeKey(System.Windows.Forms.TreeView tv, string tag, bool NextNodeAfter, bool searchtag, int NodesToSkip)
@@ -474,13 +472,13 @@ namespace TORBEVIK
                         if (btn.Nodes[dctr].Nodes.Count > 0)
                         {
                             System.Windows.Forms.TreeNode ctn = btn.Nodes[dctr];
-                            if (ctn != null) { string aname = ctn.Text; for (int ectr = 0; ectr <= ctn.Nodes.Count - 1; ectr++) { if (searchtag) { t = ctn.Nodes[ectr].Tag.ToString(); } else { t = ctn.Nodes[ectr].Text; } if (t.IndexOf(tag) > -1) { return ctn.Nodes[ectr]; } if (ctn.Nodes[ectr].Nodes.Count > 0) { System.Windows.Forms.TreeNode dtn = ctn.Nodes[ectr]; if (dtn != null) { string dname = dtn.Text; for (int fctr = 0; fctr < dtn.Nodes.Count - 1; fctr++) { if (searchtag) { t = dtn.Nodes[fctr].Tag.ToString(); } else { t = dtn.Nodes[fctr].Text; } if (t.IndexOf(tag) > -1) { return dtn.Nodes[fctr]; } } } } } }
+                            if (ctn != null) { for (int ectr = 0; ectr <= ctn.Nodes.Count - 1; ectr++) { if (searchtag) { t = ctn.Nodes[ectr].Tag.ToString(); } else { t = ctn.Nodes[ectr].Text; } if (t.IndexOf(tag) > -1) { return ctn.Nodes[ectr]; } if (ctn.Nodes[ectr].Nodes.Count > 0) { System.Windows.Forms.TreeNode dtn = ctn.Nodes[ectr]; if (dtn != null) { string dname = dtn.Text; for (int fctr = 0; fctr < dtn.Nodes.Count - 1; fctr++) { if (searchtag) { t = dtn.Nodes[fctr].Tag.ToString(); } else { t = dtn.Nodes[fctr].Text; } if (t.IndexOf(tag) > -1) { return dtn.Nodes[fctr]; } } } } } }
                         }
                     }
                 }
                 return atn;
             }
-            catch (Exception exc) { Er(0, exc, "FindNodeKey"); System.Windows.Forms.TreeNode newtn = new System.Windows.Forms.TreeNode(); return newtn; }
+            catch (Exception exc) { Er(0, exc, "FindNodeKey"); return new System.Windows.Forms.TreeNode(); }
         }
 
         public bool SearchText(string searchstr, ref int InDoc, int ParentDoc, int TopDoc, int startat, int SearchType, ref System.Windows.Forms.RichTextBox rtf, string parenNodeText, ref TreeView tv, ref string outtext, bool newwindow, ref int outpubtextid)
@@ -488,10 +486,9 @@ namespace TORBEVIK
             try
             {
                 if (searchstr.Length <= 0) { return false; }
-                string searchedin = rtf.Text.ToUpper(); string textfound = ""; int offset = 0; string x = ""; string t = stag + "b";
+                string searchedin = rtf.Text.ToUpper(); string textfound = ""; int offset = 0; string x = "";
                 int p = 0; string pdoc = tv.SelectedNode.Tag.ToString();
                 System.Windows.Forms.TreeNode parenttn = tv.SelectedNode;
-                System.Windows.Forms.TreeNode btn = new System.Windows.Forms.TreeNode();
                 if (!newwindow)
                 {
                     if (startat > 0)//startat (starts at, 0 based)
@@ -501,7 +498,7 @@ namespace TORBEVIK
                     if (SearchType < 1) { return false; }
                 }
                 stopthis = true; searchedtextids = searchedtextids + "," + InDoc + ",";
-                System.Windows.Forms.TreeNode thistn = tv.SelectedNode.Parent; System.Windows.Forms.TreeNode tn = new System.Windows.Forms.TreeNode();
+                System.Windows.Forms.TreeNode tn = new System.Windows.Forms.TreeNode();
                 while (SearchType >= 1)
                 {
                     lastpubtextid = 0;
@@ -544,7 +541,6 @@ namespace TORBEVIK
                         DataRow rowSection = ds.Tables[0].Rows[ctr];
                         if (searchedtextids.IndexOf("," + rowSection["PubTextID"].ToString() + ",") == -1) { searchedtextids = searchedtextids + "," + rowSection["PubTextID"].ToString() + ","; }
                         p = System.Convert.ToInt32(rowSection["PubTextID"].ToString()); lastpubtextid = p;
-                        string chap = rowSection["Section"].ToString();
                         offset = 0; searchedtextids = searchedtextids + ";" + rowSection["PubTextID"].ToString() + ",";
                         textfound = rowSection["Text"].ToString().ToUpper();
                         string otextfound = rowSection["Text"].ToString();
@@ -631,7 +627,7 @@ namespace TORBEVIK
                 if (ID > 0)
                 {
                     string newtext = richbox.Text;
-                    string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                    string sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
                 }
                 StatusLabel.Text = "Inserted return";
             }
@@ -644,8 +640,7 @@ namespace TORBEVIK
             {
                 string l = (richbox.Text.Length - richbox.SelectionStart).ToString();
                 string label = "Are you sure you want to create a new chapter starting at the cursor position?"; label = label + "\n\nThe new chapter will contain " + l + " characters.";
-                DialogResult result2 = System.Windows.Forms.DialogResult.None;
-                result2 = MessageBox.Show(label, "Insert Chapter Break?", MessageBoxButtons.YesNo);
+                DialogResult result2 = MessageBox.Show(label, "Insert Chapter Break?", MessageBoxButtons.YesNo);
                 if (result2 != System.Windows.Forms.DialogResult.Yes) { return; }
                 richbox.HideSelection = true;
                 int i = richbox.SelectionStart;
@@ -699,7 +694,7 @@ namespace TORBEVIK
                 if (ID > 0)
                 {
                     string newtext = richbox.Text;
-                    string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "Select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "Text", newtext); menuationtaken = "b";
+                    string sql = "Select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "Text", newtext); menuationtaken = "b";
                 }
             }
             catch (Exception exc) { Er(0, exc, "mb_Click"); }
@@ -716,7 +711,7 @@ namespace TORBEVIK
                     richbox.Paste(); 
                     if (ID > 0)
                     {
-                        string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                        string newtext = richbox.Text; string sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
 
                         string dname = p.pgm.svalue1; string notetext = p.pgm.svalue2; if (p.pgm.svalue1.Length > 30) { dname = p.pgm.svalue1.Substring(0, 30); } string catid = "0"; string sql2 = "";
                         if (p.cboCategory2.Text.Length > 0) { sql2 = getDBValue("Select ListID from Lists Where [Description] = '" + HandleQuotes(p.cboCategory2.Text) + "'"); if (sql2.Length > 0) { catid = sql2; } }
@@ -756,7 +751,7 @@ namespace TORBEVIK
                             richbox.HideSelection = false;
                             if (ID > 0)
                             {
-                                string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                                string newtext = richbox.Text; string sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
 
                                 intag = intag.Replace("<n", "");
                                 intag = intag.Replace("<", ""); intag = intag.Replace(">", ""); Execute("Delete From Bookmarks Where Abbreviation = '" + HandleQuotes(intag) + "'", ref conn);
@@ -857,7 +852,7 @@ namespace TORBEVIK
                     richbox.Paste();
                     if (ID > 0)
                     {
-                        string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
+                        string newtext = richbox.Text; string sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext);
 
                         string dname = p.pgm.svalue1; string catid = "0"; string sql2 = "";
                         if (p.cboCategory2.Text.Length > 0) { sql2 = getDBValue("Select ListID from Lists Where [Description] = '" + HandleQuotes(p.cboCategory2.Text) + "'"); if (sql2.Length > 0) { catid = sql2; } }
@@ -884,7 +879,7 @@ namespace TORBEVIK
                 {
                     int x2 = richbox.SelectionStart + x1;
                     richbox.SelectionStart = x2;
-                    while (posadd < 18) { posadd = posadd + 1; richbox.SelectionLength = posadd; str = richbox.SelectedText; maxstart = str.IndexOf(etag); if (maxstart > 0) { richbox.SelectionLength = posadd; string bkid = richbox.SelectedText.Substring(2, richbox.SelectedText.Length - 3); Execute("Delete From Bookmarks Where [abbreviation] = '" + HandleQuotes(bkid) + "'", ref conn); System.Windows.Forms.Application.DoEvents(); richbox.Cut(); richbox.SelectionLength = 0; if (ID > 0) { string newtext = richbox.Text; string sql = "Update PubText Set [Text] = '" + newtext + "' Where PubTextID = " + ID; sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext); } break; } }
+                    while (posadd < 18) { posadd = posadd + 1; richbox.SelectionLength = posadd; str = richbox.SelectedText; maxstart = str.IndexOf(etag); if (maxstart > 0) { richbox.SelectionLength = posadd; string bkid = richbox.SelectedText.Substring(2, richbox.SelectedText.Length - 3); Execute("Delete From Bookmarks Where [abbreviation] = '" + HandleQuotes(bkid) + "'", ref conn); System.Windows.Forms.Application.DoEvents(); richbox.Cut(); richbox.SelectionLength = 0; if (ID > 0) { string newtext = richbox.Text; string sql = "select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "[Text]", newtext); } break; } }
                     posadd = 0; while (posadd < 1500)
                     {
                         posadd = posadd + 1; richbox.SelectionLength = posadd; str = richbox.SelectedText; maxstart = str.IndexOf(stag + "/b" + etag); if (maxstart > 0) { richbox.SelectionStart = richbox.SelectionStart + richbox.SelectionLength - 4; richbox.SelectionLength = 4; if (richbox.SelectedText.IndexOf(stag + "/b" + etag) < 0) { break; } richbox.Cut(); richbox.SelectionLength = 0;
@@ -947,10 +942,7 @@ namespace TORBEVIK
             try
             {
                 string hightlighttext = richbox.SelectedText;
-                bool trans = DoTranslation;
                 string str2 = TextToListen(hightlighttext);
-                DoTranslation = false;
-                DoTranslation = trans;
                 if (AppendNewText)
                 {
                     if (listenbox.Text.Length > 1) { listenbox.Text = listenbox.Text + "\n\n" + str2; } else { listenbox.Text = str2; }
@@ -989,7 +981,7 @@ namespace TORBEVIK
         {
             try
             {
-                int i = s.IndexOf(stag + "b"); int j = s.IndexOf(""); int p = s.IndexOf(etag); string note = "";
+                int i = s.IndexOf(stag + "b"); int p = s.IndexOf(etag); string note = "";
                 s = removechars(s, "["); s = removechars(s, "]");
                 if (RemoveType == 0 || RemoveType == 3)
                 {
@@ -1001,7 +993,7 @@ namespace TORBEVIK
                 if (RemoveType == 0 || RemoveType == 1)
                 {
                     if (RemoveType == 1 && i < 0) { return s; }
-                    j = s.IndexOf(""); p = s.IndexOf(etag); i = s.IndexOf(stag + "b"); s = removechars(s, stag + "/b" + etag);
+                    p = s.IndexOf(etag); i = s.IndexOf(stag + "b"); s = removechars(s, stag + "/b" + etag);
                     while (p >= 1 && (p > i && p < s.Length)) { note = s.Substring(i, p - i + 1); s = removechars(s, note); i = s.IndexOf(stag); p = s.IndexOf(etag); }
                 }
                 if (doctype == "1")
@@ -1037,7 +1029,7 @@ namespace TORBEVIK
                             richbox.SelectionLength = posadd;
                             string newtag = richbox.SelectedText.Substring(2, richbox.SelectedText.Length - 3);
                             newtag = stag + "b" + newtag + etag;
-                            richbox.SelectionStart = 0; richbox.SelectionLength = 0; richbox.Find(newtag); if (richbox.SelectionStart > 0) { int x3 = richbox.SelectionStart + newtag.Length; richbox.Find(stag + "/b" + etag); if (richbox.SelectionStart > x3) { int x4 = richbox.SelectionStart; richbox.SelectionStart = x3; richbox.SelectionLength = x4 - x3; string texttolisten = richbox.SelectedText; bool trans = DoTranslation; string texttolisten2 = TextToListen(texttolisten); DoTranslation = false; TextToListen(texttolisten); DoTranslation = trans; if (AppendNewText) { if (listenbox.Text.Length > 1) { listenbox.Text = listenbox.Text + "\n\n" + texttolisten2; } else { listenbox.Text = texttolisten2; } } else { listenbox.Text = texttolisten2; } menuationtaken = "7"; StatusLabel.Text = "Bookmark text was sent to the Audio tab"; richbox.HideSelection = false; return; } }
+                            richbox.SelectionStart = 0; richbox.SelectionLength = 0; richbox.Find(newtag); if (richbox.SelectionStart > 0) { int x3 = richbox.SelectionStart + newtag.Length; richbox.Find(stag + "/b" + etag); if (richbox.SelectionStart > x3) { int x4 = richbox.SelectionStart; richbox.SelectionStart = x3; richbox.SelectionLength = x4 - x3; string texttolisten = richbox.SelectedText; string texttolisten2 = TextToListen(texttolisten); if (AppendNewText) { if (listenbox.Text.Length > 1) { listenbox.Text = listenbox.Text + "\n\n" + texttolisten2; } else { listenbox.Text = texttolisten2; } } else { listenbox.Text = texttolisten2; } menuationtaken = "7"; StatusLabel.Text = "Bookmark text was sent to the Audio tab"; richbox.HideSelection = false; return; } }
                         }
                     }
                 }
@@ -1048,7 +1040,7 @@ namespace TORBEVIK
         }
 
         public bool DoesFileExist(string thisfile)
-        { bool g = System.IO.File.Exists(thisfile); return g; }
+        { return System.IO.File.Exists(thisfile); }
 
         public string GetRFTText(int atype, RichTextBox rt, ref bool selBK, ref bool selNote)
         {
@@ -1284,7 +1276,7 @@ namespace TORBEVIK
         {
             try
             {
-                stopthis = true; int j = 0; int k = 0; int l = 0; rt.SelectionStart = 0; int ctr2 = 0;
+                stopthis = true; int j = 0; int k = 0; int l = 0; rt.SelectionStart = 0;
                 Font newfont = new Font(rt.SelectionFont, FontStyle.Bold);
                 rt.SelectionLength = rt.Text.Length;
                 rt.SelectionFont = new Font(rt.SelectionFont, FontStyle.Regular);
@@ -1304,7 +1296,6 @@ namespace TORBEVIK
                         l = rt.SelectionStart; rt.SelectionStart = k; if (l > k) { rt.SelectionLength = l - k; } rt.SelectionFont = newfont;
                     }
                     rt.SelectionStart = rt.SelectionStart + 5;
-                    ctr2 = ctr2 + 1;
                 }
                 rt.SelectionStart = 0; rt.SelectionLength = 0;
                 stopthis = false;
@@ -1314,14 +1305,13 @@ namespace TORBEVIK
 
         public void RenumberPubOrder(int pubid)
         {
-            double i = 479.01;
             string sql = "Select * From PubText Where [PublicationID] = " + pubid.ToString();
             sql = sql + " Order by [Order], PubTextID";
             OleDbDataAdapter da = new OleDbDataAdapter(); DataSet ds = new DataSet("ds2"); OpenDataAdapter(ref da, sql, ref conn); OpenDataSet(ref da, ref ds);
             for (int ctr = 0; ctr <= ds.Tables[0].Rows.Count - 1; ctr++)
             {
                 DataRow r = ds.Tables[0].Rows[ctr];
-                r["Order"] = ctr; i = i + .01;
+                r["Order"] = ctr;
             }
             da.Update(ds);
         }
@@ -1350,7 +1340,7 @@ namespace TORBEVIK
                     p.label1.Text = "Loading Document " + (dx + 1).ToString() + " of " + p.progressBar1.Maximum.ToString(); p.label1.Refresh();
                     DataRow mybk = ds.Tables[0].Rows[dx];
                     TreeNode t1 = new System.Windows.Forms.TreeNode();
-                    prevouschap = -1; string vvv5 = mybk["abbreviation"].ToString() + ")                  "; t1.Text = mybk["Title"].ToString() + " (" + vvv5;
+                    prevouschap = -1; t1.Text = mybk["Title"].ToString() + " (" + mybk["abbreviation"].ToString() + ")                  ";
                     if (mybk["Type"].ToString() == "5") { editabledocs = editabledocs + t1.Text; }
                     t1.Tag = "PN-" + mybk["PublicationID"].ToString(); t1.NodeFont = myfont; t1.ForeColor = mycolor; t1.SelectedImageIndex = 1; t1.ImageIndex = 0; tv.Nodes.Add(t1);
                     OpenDocList = OpenDocList + "(" + mybk["Abbreviation"].ToString() + ")"; oldman = "";
@@ -1418,7 +1408,7 @@ namespace TORBEVIK
                     StartInfo.Arguments = shellcommand;
                     StartInfo.UseShellExecute = false; StartInfo.WindowStyle = ProcessWindowStyle.Hidden; StartInfo.CreateNoWindow = true; StartInfo.RedirectStandardOutput = true;
                     Process.Start(StartInfo);
-                    Application.DoEvents(); bool b = SmallTimer(1, dest); if (b) { return true; } else { return false; }
+                    Application.DoEvents(); return SmallTimer(1, dest);
                 }
                 else
                 {
@@ -1464,17 +1454,16 @@ namespace TORBEVIK
                     newsrc = "cd ~" + appPath + "Audio Files\\Working~\n" + "copy /b " + newsrc + " ~o.mp3~ ";
                     newsrc = newsrc.Replace("~", Convert.ToChar(34).ToString());
                     string mystr2 = appPath + "Audio Files\\Working\\CopyFiles.bat"; if (!writefile(mystr2, false, newsrc)) { return false; }
-                    string shellcommand2 = appPath + "Audio Files\\Working\\CopyFiles.bat";
                     System.Diagnostics.ProcessStartInfo StartInfo = new System.Diagnostics.ProcessStartInfo(appPath + "Audio Files\\Working\\CopyFiles.bat");
                     StartInfo.RedirectStandardOutput = true; StartInfo.UseShellExecute = false; StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden; StartInfo.RedirectStandardOutput = true;
                     System.Diagnostics.Process.Start(StartInfo);
-                    Application.DoEvents(); bool mybol = File.Exists(appPath + "Audio Files\\Working\\o.mp3");
+                    Application.DoEvents();
                     if (SmallTimer(1, appPath + "Audio Files\\Working\\o.mp3"))
                     {
                         if (joinout2 != joinout)
                         {
                             if (File.Exists(joinout)) { File.Delete(joinout); } if (File.Exists(appPath + "Audio Files\\Working\\o2.mp3")) { File.Delete(appPath + "Audio Files\\Working\\o2.mp3"); }
-                            mybol = File.Exists(appPath + "Audio Files\\Working\\o.mp3"); ConvertAudio("", appPath + "Audio Files\\Working\\o.mp3", joinout);
+                            ConvertAudio("", appPath + "Audio Files\\Working\\o.mp3", joinout);
                             if (File.Exists(appPath + "Audio Files\\Working\\o2" + olb)) { File.Delete(appPath + "Audio Files\\Working\\o2" + olb); } Application.DoEvents(); if (File.Exists(appPath + "Audio Files\\Working\\o2" + olb)) { File.Delete(appPath + "Audio Files\\Working\\o2" + olb); }
                             if (File.Exists(appPath + "Audio Files\\Working\\o2.mp3")) { File.Delete(appPath + "Audio Files\\Working\\o2.mp3"); }
                             if (File.Exists(appPath + "Audio Files\\Working\\o" + olb)) { File.Copy(appPath + "Audio Files\\Working\\o" + olb, appPath + "Audio Files\\Working\\o2" + olb); }
@@ -1531,7 +1520,7 @@ namespace TORBEVIK
 
         public bool SmallTimer(int atime, string findfile)
         {
-            int i = 100000; string b = DateTime.Now.ToString(); int j = DateTime.Now.Second;
+            int i = 100000;
             if (atime > 1) { i = 100000 * atime; }
             for (int kk = 0; kk <= i; kk++) { if (File.Exists(findfile)) { return true; } }
             return false;
