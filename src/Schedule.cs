@@ -595,11 +595,7 @@ namespace TORBEVIK
                 if (ds1.Tables[0].Rows.Count > 0)
                 {
                     DataRow dr = ds1.Tables[0].Rows[0];
-                    if (ds1.Tables[0].Rows.Count > 0)
-                    {
-                        dr = ds1.Tables[0].Rows[0];
-                        prevfile = dr["AudioFile"].ToString();
-                    }
+                    prevfile = dr["AudioFile"].ToString();
                 }
             }
 
@@ -623,9 +619,7 @@ namespace TORBEVIK
                 DataRow dr = ds.Tables[0].Rows[0];
                 if (ds.Tables[0].Rows.Count > 0)
                 {
-                    dr = ds.Tables[0].Rows[0];
-
-                    if (ds.Tables[0].Rows.Count > 0 && prevfile.Length > 3)
+                    if (prevfile.Length > 3)
                     {
                        cboFiles.SelectedText = prevfile;
                     }
@@ -673,7 +667,7 @@ namespace TORBEVIK
                     if (pgm.IsDate(dr["StartDate"].ToString()))
                     {
                         StartDate.Text = Convert.ToDateTime(dr["StartDate"].ToString()).ToShortDateString();
-                        dateTimePicker2.Text = Convert.ToDateTime(dr["StartDate"].ToString()).ToShortTimeString(); ;
+                        dateTimePicker2.Text = Convert.ToDateTime(dr["StartDate"].ToString()).ToShortTimeString();
                     }
 
                     if (pgm.IsDate(dr["EndDate"].ToString()))
