@@ -592,31 +592,31 @@ namespace TORBEVIK
                 ID = currenttextid;
                 ID2 = PubID;
                 editabledoc = iseditable;
-                System.Windows.Forms.MenuItem menuItem2 = new System.Windows.Forms.MenuItem(); menuItem2.Text = "Insert Return at Cursor"; menuItem2.Click += new System.EventHandler(this.ma_Click);
-                menuItem2.Enabled = !(HasHighlight);
-                System.Windows.Forms.MenuItem menuItem3 = new System.Windows.Forms.MenuItem(); menuItem3.Text = "Delete Highlighted Return(s)"; menuItem3.Click += new System.EventHandler(this.mb_Click); menuItem3.Enabled = HasHighlight;
-                System.Windows.Forms.MenuItem menuItem4 = new System.Windows.Forms.MenuItem(); menuItem4.Enabled = !(HasHighlight); menuItem4.Text = "Insert Note at Cursor"; menuItem4.Click += new System.EventHandler(this.m1_Click);
-                System.Windows.Forms.MenuItem menuItem5 = new System.Windows.Forms.MenuItem(); menuItem5.Text = "Delete Note"; menuItem5.Enabled = isOverBKNote; menuItem5.Click += new System.EventHandler(this.m2_Click);
-                System.Windows.Forms.MenuItem listenO = new System.Windows.Forms.MenuItem(); listenO.Text = "Bookmark Highlighted"; listenO.Enabled = HasHighlight; listenO.Click += new System.EventHandler(this.m3_Click);
-                System.Windows.Forms.MenuItem listen = new System.Windows.Forms.MenuItem(); listen.Enabled = isOverBK; listen.Text = "Delete Bookmark"; listen.Click += new System.EventHandler(this.m4_Click);
+                System.Windows.Forms.MenuItem mnuInsertReturn = new System.Windows.Forms.MenuItem(); mnuInsertReturn.Text = "Insert Return at Cursor"; mnuInsertReturn.Click += new System.EventHandler(this.mnuInsertReturn_Click);
+                mnuInsertReturn.Enabled = !(HasHighlight);
+                System.Windows.Forms.MenuItem mnuDeleteReturns = new System.Windows.Forms.MenuItem(); mnuDeleteReturns.Text = "Delete Highlighted Return(s)"; mnuDeleteReturns.Click += new System.EventHandler(this.mnuDeleteReturns_Click); mnuDeleteReturns.Enabled = HasHighlight;
+                System.Windows.Forms.MenuItem mnuInsertNote = new System.Windows.Forms.MenuItem(); mnuInsertNote.Enabled = !(HasHighlight); mnuInsertNote.Text = "Insert Note at Cursor"; mnuInsertNote.Click += new System.EventHandler(this.mnuInsertNote_Click);
+                System.Windows.Forms.MenuItem mnuDeleteNote = new System.Windows.Forms.MenuItem(); mnuDeleteNote.Text = "Delete Note"; mnuDeleteNote.Enabled = isOverBKNote; mnuDeleteNote.Click += new System.EventHandler(this.mnuDeleteNote_Click);
+                System.Windows.Forms.MenuItem mnuBookmark = new System.Windows.Forms.MenuItem(); mnuBookmark.Text = "Bookmark Highlighted"; mnuBookmark.Enabled = HasHighlight; mnuBookmark.Click += new System.EventHandler(this.mnuBookmark_Click);
+                System.Windows.Forms.MenuItem mnuDeleteBookmark = new System.Windows.Forms.MenuItem(); mnuDeleteBookmark.Enabled = isOverBK; mnuDeleteBookmark.Text = "Delete Bookmark"; mnuDeleteBookmark.Click += new System.EventHandler(this.mnuDeleteBookmark_Click);
                 System.Windows.Forms.MenuItem bar1 = new System.Windows.Forms.MenuItem(); bar1.Enabled = false; bar1.Text = "-";
-                System.Windows.Forms.MenuItem menuItem11 = new System.Windows.Forms.MenuItem(); menuItem11.Enabled = HasHighlight; menuItem11.Text = "Listen to Highlighted"; menuItem11.Click += new System.EventHandler(this.m6_Click);
-                System.Windows.Forms.MenuItem menuItem12 = new System.Windows.Forms.MenuItem(); menuItem12.Enabled = isOverBK || !(HasHighlight); menuItem12.Text = "Listen to Bookmark"; menuItem12.Enabled = isOverBK; menuItem12.Click += new System.EventHandler(this.m7_Click);
+                System.Windows.Forms.MenuItem mnuListenHighlighted = new System.Windows.Forms.MenuItem(); mnuListenHighlighted.Enabled = HasHighlight; mnuListenHighlighted.Text = "Listen to Highlighted"; mnuListenHighlighted.Click += new System.EventHandler(this.mnuListenHighlighted_Click);
+                System.Windows.Forms.MenuItem mnuListenBookmark = new System.Windows.Forms.MenuItem(); mnuListenBookmark.Enabled = isOverBK || !(HasHighlight); mnuListenBookmark.Text = "Listen to Bookmark"; mnuListenBookmark.Enabled = isOverBK; mnuListenBookmark.Click += new System.EventHandler(this.mnuListenBookmark_Click);
                 System.Windows.Forms.MenuItem bar2 = new System.Windows.Forms.MenuItem(); bar2.Enabled = false; bar2.Text = "-";
-                System.Windows.Forms.MenuItem menuItem14 = new System.Windows.Forms.MenuItem(); menuItem14.Enabled = true; menuItem14.Text = "Insert Chapter Break"; menuItem14.Click += new System.EventHandler(this.m9_Click);
-                System.Windows.Forms.ContextMenu tvMenu = new System.Windows.Forms.ContextMenu();
-                if (iseditable) { tvMenu.MenuItems.Add(menuItem2); tvMenu.MenuItems.Add(menuItem3); }
-                tvMenu.MenuItems.Add(menuItem4); tvMenu.MenuItems.Add(menuItem5); tvMenu.MenuItems.Add(listenO); tvMenu.MenuItems.Add(listen); tvMenu.MenuItems.Add(bar1);
-                tvMenu.MenuItems.Add(menuItem11); tvMenu.MenuItems.Add(menuItem12);
-                if (iseditable) { tvMenu.MenuItems.Add(bar2); tvMenu.MenuItems.Add(menuItem14); }
+                System.Windows.Forms.MenuItem mnuChapterBreak = new System.Windows.Forms.MenuItem(); mnuChapterBreak.Enabled = true; mnuChapterBreak.Text = "Insert Chapter Break"; mnuChapterBreak.Click += new System.EventHandler(this.mnuChapterBreak_Click);
+                System.Windows.Forms.ContextMenu textMenu = new System.Windows.Forms.ContextMenu();
+                if (iseditable) { textMenu.MenuItems.Add(mnuInsertReturn); textMenu.MenuItems.Add(mnuDeleteReturns); }
+                textMenu.MenuItems.Add(mnuInsertNote); textMenu.MenuItems.Add(mnuDeleteNote); textMenu.MenuItems.Add(mnuBookmark); textMenu.MenuItems.Add(mnuDeleteBookmark); textMenu.MenuItems.Add(bar1);
+                textMenu.MenuItems.Add(mnuListenHighlighted); textMenu.MenuItems.Add(mnuListenBookmark);
+                if (iseditable) { textMenu.MenuItems.Add(bar2); textMenu.MenuItems.Add(mnuChapterBreak); }
                 richbox = rt;
                 listenbox = listenb;
-                tvMenu.Show(rt, new Point(e.Location.X, e.Location.Y)); return 0;
+                textMenu.Show(rt, new Point(e.Location.X, e.Location.Y)); return 0;
             }
             catch (Exception exc) { Er(0, exc, "ShowTreeMenu"); return 0; }
         }
 
-        private void ma_Click(object sender, System.EventArgs e)
+        private void mnuInsertReturn_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -631,10 +631,10 @@ namespace TORBEVIK
                 }
                 StatusLabel.Text = "Inserted return";
             }
-            catch (Exception exc) { Er(0, exc, "ma_Click"); }
+            catch (Exception exc) { Er(0, exc, "mnuInsertReturn_Click"); }
         }
 
-        private void m9_Click(object sender, System.EventArgs e)
+        private void mnuChapterBreak_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -679,10 +679,10 @@ namespace TORBEVIK
                 agrpbox.Enabled = false; atxtbox.Text = ""; atxtbox.Enabled = false; richbox.Text = ""; richbox.Enabled = false;
                 richbox.HideSelection = false; menuationtaken = "9";
             }
-            catch (Exception exc) { Er(0, exc, "m9_Click"); }
+            catch (Exception exc) { Er(0, exc, "mnuChapterBreak_Click"); }
         }
 
-        private void mb_Click(object sender, System.EventArgs e)
+        private void mnuDeleteReturns_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -697,10 +697,10 @@ namespace TORBEVIK
                     string sql = "Select * from PubText Where PubTextID = " + ID; UpdateDB(sql, "Text", newtext); menuationtaken = "b";
                 }
             }
-            catch (Exception exc) { Er(0, exc, "mb_Click"); }
+            catch (Exception exc) { Er(0, exc, "mnuDeleteReturns_Click"); }
         }
 
-        private void m1_Click(object sender, System.EventArgs e)
+        private void mnuInsertNote_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -721,7 +721,7 @@ namespace TORBEVIK
                     StatusLabel.Text = "Insreted Note";
                 }
             }
-            catch (Exception exc) { Er(0, exc, "m1_Click"); }
+            catch (Exception exc) { Er(0, exc, "mnuInsertNote_Click"); }
         }
 
         private bool ContainsTwoStrings(string s1, string s2, string s3)
@@ -731,7 +731,7 @@ namespace TORBEVIK
             return false;
         }
 
-        private void m2_Click(object sender, System.EventArgs e)
+        private void mnuDeleteNote_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -765,7 +765,7 @@ namespace TORBEVIK
                 }
             }
             catch (Exception exc)
-            { Er(0, exc, "m2_Click"); }
+            { Er(0, exc, "mnuDeleteNote_Click"); }
         }
 
         public void LoadAudioFiles(ListView lv, int catfilter, int Selected, bool SortByDate, bool naturalorder)
@@ -835,7 +835,7 @@ namespace TORBEVIK
             catch (Exception exc) { Er(0, exc, "LoadSchedule"); }
         }
 
-        private void m3_Click(object sender, System.EventArgs e)
+        private void mnuBookmark_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -864,10 +864,10 @@ namespace TORBEVIK
                 }
             }
             catch (Exception exc)
-            { Er(0, exc, "m3_Click"); }
+            { Er(0, exc, "mnuBookmark_Click"); }
         }
 
-        private void m4_Click(object sender, System.EventArgs e)
+        private void mnuDeleteBookmark_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -896,7 +896,7 @@ namespace TORBEVIK
                 }
                 richbox.HideSelection = false;
             }
-            catch (Exception exc) { Er(0, exc, "m4_Click"); }
+            catch (Exception exc) { Er(0, exc, "mnuDeleteBookmark_Click"); }
         }
 
         public void DeleteBookmark(string tag, int pubtextid, int bkid)
@@ -937,7 +937,7 @@ namespace TORBEVIK
         {
         }
 
-        private void m6_Click(object sender, System.EventArgs e)
+        private void mnuListenHighlighted_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -952,7 +952,7 @@ namespace TORBEVIK
                 menuationtaken = "6";
                 StatusLabel.Text = "Text sent to the Audio tab";
             }
-            catch (Exception exc) { Er(0, exc, "m6_Click"); }
+            catch (Exception exc) { Er(0, exc, "mnuListenHighlighted_Click"); }
         }
 
         public string TranslateText(string listn, int catfilter)
@@ -1010,7 +1010,7 @@ namespace TORBEVIK
             catch (Exception exc) { Er(0, exc, "RemoveTags"); return ""; }
         }
 
-        private void m7_Click(object sender, System.EventArgs e)
+        private void mnuListenBookmark_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -1036,7 +1036,7 @@ namespace TORBEVIK
                 richbox.HideSelection = false;
             }
             catch (Exception exc)
-            { Er(0, exc, "m7_Click"); }
+            { Er(0, exc, "mnuListenBookmark_Click"); }
         }
 
         public bool DoesFileExist(string thisfile)
