@@ -52,7 +52,7 @@ namespace TORBEVIK
         public Color VerseNoFontColor;
         public Color DocumentColor;
         public Color TitleColor;
-        public Color TrueeColor;
+        public Color TreeColor;
         public int val1 = 0;
         private RichTextBox richbox = new RichTextBox();
         private RichTextBox listenbox = new RichTextBox();
@@ -1042,7 +1042,7 @@ namespace TORBEVIK
         public bool DoesFileExist(string thisfile)
         { return System.IO.File.Exists(thisfile); }
 
-        public string GetRFTText(int atype, RichTextBox rt, ref bool selBK, ref bool selNote)
+        public string GetRTFText(int atype, RichTextBox rt, ref bool selBK, ref bool selNote)
         {
             try
             {

@@ -600,7 +600,7 @@ namespace TORBEVIK
         {
             if (e.Button != MouseButtons.Right || currentTextID <= 0) { return; }
             bool selBK = false, selNote = false;
-            pgm.GetRFTText(0, rtText, ref selBK, ref selNote);
+            pgm.GetRTFText(0, rtText, ref selBK, ref selNote);
             pgm.menuationtaken = "";
             pgm.ShowTextMenu(txtListen, e, rtText, editable, rtText.SelectionLength > 0, selBK, selNote, tvDocs, currentTextID, currentPubID, ref grpText, ref rtText);
             if (pgm.menuationtaken.Length > 0) { LoadBookmarks(null, null); }
