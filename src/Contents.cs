@@ -1327,11 +1327,11 @@ namespace TORBEVIK
                 OpenDocList = ""; tv.ImageList = IList;
                 string mcolor3 = ""; Font myfont3 = HandleFont(true, 5, ref mcolor3, tv.Font);
                 Color mycolor3 = HexStringToColor(mcolor3);
-                string oldman = "";
+                string loadedsections = "";
                 string sql = "Select * from [Publications] Where [Selected] = -1 and [Enabled] = -1 Order By [Order], [PublicationID] ";
                 System.Data.OleDb.OleDbDataAdapter da = new OleDbDataAdapter(); DataSet ds = new DataSet("ds"); OpenDataAdapter(ref da, sql, ref conn); OpenDataSet(ref da, ref ds); 
                 tv.Nodes.Clear(); System.Windows.Forms.Application.DoEvents();
-                string oldchap = ""; int prevouschap = -1; string prev = "";
+                string oldchap = ""; int sectionindex = -1; string prev = "";
                 Progress p = new Progress(); 
                 p.progressBar1.Maximum = ds.Tables[0].Rows.Count; p.Show(); System.Windows.Forms.Application.DoEvents();
                 for (int dx = 0; dx <= ds.Tables[0].Rows.Count - 1; dx++)
@@ -1340,26 +1340,26 @@ namespace TORBEVIK
                     p.label1.Text = "Loading Document " + (dx + 1).ToString() + " of " + p.progressBar1.Maximum.ToString(); p.label1.Refresh();
                     DataRow mybk = ds.Tables[0].Rows[dx];
                     TreeNode t1 = new System.Windows.Forms.TreeNode();
-                    prevouschap = -1; t1.Text = mybk["Title"].ToString() + " (" + mybk["abbreviation"].ToString() + ")                  ";
+                    sectionindex = -1; t1.Text = mybk["Title"].ToString() + " (" + mybk["abbreviation"].ToString() + ")                  ";
                     if (mybk["Type"].ToString() == "5") { editabledocs = editabledocs + t1.Text; }
                     t1.Tag = "PN-" + mybk["PublicationID"].ToString(); t1.NodeFont = myfont; t1.ForeColor = mycolor; t1.SelectedImageIndex = 1; t1.ImageIndex = 0; tv.Nodes.Add(t1);
-                    OpenDocList = OpenDocList + "(" + mybk["Abbreviation"].ToString() + ")"; oldman = "";
+                    OpenDocList = OpenDocList + "(" + mybk["Abbreviation"].ToString() + ")"; loadedsections = "";
                     sql = "Select [Section], PubTextID, [Text] from PubText Where [PublicationID] = " + mybk["PublicationID"].ToString();
                     sql = sql + " Order by [ChapterOrder], [PubTextID]";
                     System.Data.OleDb.OleDbDataAdapter da2 = new OleDbDataAdapter(); DataSet ds2 = new DataSet("ds2"); OpenDataAdapter(ref da2, sql, ref conn); OpenDataSet(ref da2, ref ds2);
                     p.progressBar2.Maximum = ds2.Tables[0].Rows.Count;
-                    for (int ehh = 0; ehh <= ds2.Tables[0].Rows.Count - 1; ehh++)
+                    for (int ctr2 = 0; ctr2 <= ds2.Tables[0].Rows.Count - 1; ctr2++)
                     {
-                        p.label2.Text = "Loading Chapter " + (ehh + 1).ToString() + " of " + p.progressBar2.Maximum.ToString(); p.label2.Refresh();
+                        p.label2.Text = "Loading Chapter " + (ctr2 + 1).ToString() + " of " + p.progressBar2.Maximum.ToString(); p.label2.Refresh();
                         p.progressBar2.Increment(1);
-                        DataRow mybk2 = ds2.Tables[0].Rows[ehh];
+                        DataRow mybk2 = ds2.Tables[0].Rows[ctr2];
                         string chkstr = mybk2["Section"].ToString();
-                        if (oldman.IndexOf("|" + chkstr + "|") == -1)
+                        if (loadedsections.IndexOf("|" + chkstr + "|") == -1)
                         {
-                            oldman = oldman + "|" + chkstr + "|";
+                            loadedsections = loadedsections + "|" + chkstr + "|";
                             if (oldchap != mybk2["Section"].ToString() && mybk2["Section"].ToString() != prev && mybk2["Section"].ToString().Length > 0)
                             {
-                                oldchap = mybk2["Section"].ToString(); prevouschap = prevouschap + 1; t1 = new System.Windows.Forms.TreeNode(); t1.SelectedImageIndex = 1; t1.ImageIndex = 0;
+                                oldchap = mybk2["Section"].ToString(); sectionindex = sectionindex + 1; t1 = new System.Windows.Forms.TreeNode(); t1.SelectedImageIndex = 1; t1.ImageIndex = 0;
                                 t1.Text = mybk2["Section"].ToString();
                                 if (mybk2["Text"].ToString().Length > 1)
                                 { t1.Tag = "SY-" + mybk2["PubTextID"].ToString() + "~" + mybk["PublicationID"].ToString(); }
@@ -1367,15 +1367,15 @@ namespace TORBEVIK
                                 t1.NodeFont = myfont2; t1.ForeColor = mycolor2; prev = t1.Text; tv.Nodes[dx].Nodes.Add(t1);
                                 string sql2 = "Select ChapterOrder, PubTextID, Chapter + ' ' as Chap from PubText Where [Section] = '" + HandleQuotes(oldchap) + "' and [PublicationID] = " + mybk["PublicationID"].ToString() + " Order by [ChapterOrder]";
                                 System.Data.OleDb.OleDbDataAdapter da3 = new OleDbDataAdapter(); DataSet ds3 = new DataSet("ds3"); OpenDataAdapter(ref da3, sql2, ref conn); OpenDataSet(ref da3, ref ds3);
-                                for (int aaa = 0; aaa <= ds3.Tables[0].Rows.Count - 1; aaa++)
+                                for (int ctr3 = 0; ctr3 <= ds3.Tables[0].Rows.Count - 1; ctr3++)
                                 {
-                                    DataRow mybk3 = ds3.Tables[0].Rows[aaa];
+                                    DataRow mybk3 = ds3.Tables[0].Rows[ctr3];
                                     if (mybk3["Chap"].ToString().Trim().Length > 0)
                                     {
                                         t1 = new System.Windows.Forms.TreeNode(); t1.SelectedImageIndex = 1; t1.ImageIndex = 0;
                                         t1.Text = mybk3["Chap"].ToString().Trim();
                                         t1.Tag = "CY-" + mybk3["PubTextID"].ToString() + "~" + mybk["PublicationID"].ToString();
-                                        t1.NodeFont = myfont3; t1.ForeColor = mycolor3; prev = t1.Text; tv.Nodes[dx].Nodes[prevouschap].Nodes.Add(t1);
+                                        t1.NodeFont = myfont3; t1.ForeColor = mycolor3; prev = t1.Text; tv.Nodes[dx].Nodes[sectionindex].Nodes.Add(t1);
                                     }
                                 }
                             }
