@@ -180,7 +180,7 @@ namespace TORBEVIK
             this.btnOk.Text = "&Ok ";
             this.btnOk.TextAlign = ContentAlignment.MiddleRight;
             this.btnOk.UseVisualStyleBackColor = true;
-            this.btnOk.Click += new EventHandler(this.button1_Click);
+            this.btnOk.Click += new EventHandler(this.btnOk_Click);
             // 
             // label4
             // 
@@ -428,7 +428,7 @@ namespace TORBEVIK
             this.PerformLayout();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnOk_Click(object sender, EventArgs e)
         {
             // Each check shows its message and keeps the dialog open; nothing is written until
             // every check passes.
