@@ -735,7 +735,7 @@ namespace TORBEVIK
         {
             try
             {
-                richbox.HideSelection = true; richbox.SelectionStart = richbox.SelectionStart - 10; richbox.SelectionLength = 20;
+                richbox.HideSelection = true; richbox.SelectionStart = Math.Max(0, richbox.SelectionStart - 10); richbox.SelectionLength = 20;
                 string str = richbox.SelectedText; int x1 = str.IndexOf(stag + "n"); string intag = ""; int posadd = 0; int maxstart = 0;
                 if (x1 >= 0)
                 {

@@ -29,6 +29,12 @@ namespace TORBEVIK.Tests
                 Ui.TextMenu(f, 25, 0, "Delete Note");
                 Assert.Equal(text, Ui.Text("Notes7"));
                 Assert.Equal(0L, Ui.Db("Select Count(*) from Bookmarks Where Abbreviation = 'nt7'"));
+
+                Ui.TextMenu(f, 0, 0, "Insert Note at Cursor", Enter("Opening", "ns7"));
+                Assert.Equal("<nns7>Opening</n>" + text, Ui.Text("Notes7"));
+                Ui.TextMenu(f, "<nns7>".Length, 0, "Delete Note");
+                Assert.Equal(text, Ui.Text("Notes7"));
+                Assert.Equal(0L, Ui.Db("Select Count(*) from Bookmarks Where Abbreviation = 'ns7'"));
             });
         }
 
