@@ -96,6 +96,10 @@ namespace TORBEVIK.Tests
                 Ui.TextMenu(f, 0, 3, "Bookmark Highlighted", Enter("And", "bs9"));
                 Ui.TextMenu(f, "<bbs9>".Length, 0, "Listen to Bookmark");
                 Assert.Equal("And", listen.Text);
+
+                listen.Text = "";
+                Ui.TextMenu(f, rt.Text.IndexOf("made") + 3, 0, "Listen to Bookmark");
+                Assert.Equal("made the sky", listen.Text);
             });
         }
     }
